@@ -714,10 +714,10 @@ namespace Velmeren.DataAccess
         StartStopwatch();
 
         // The statement becomes a derived table, for example "SELECT * FROM T" turns into " SELECT
-        // COUNT(*) FROM ( SELECT * FROM T ) ". This needs a single SELECT that is allowed as a
-        // subquery, and the derived table has no alias, which some databases reject. The same
-        // parameters are bound to it.
-        Int32 ret = Convert.ToInt32(ExecuteScalar(" SELECT COUNT(*) FROM ( " + sql + " ) "));
+        // COUNT(*) FROM ( SELECT * FROM T ) COUNT_QUERY ". This needs a single SELECT that is
+        // allowed as a subquery; the derived table is given an alias, which most databases
+        // require. The same parameters are bound to it.
+        Int32 ret = Convert.ToInt32(ExecuteScalar(" SELECT COUNT(*) FROM ( " + sql + " ) COUNT_QUERY "));
 
         DebugLog();
 
