@@ -939,9 +939,9 @@ namespace Velmeren.DataAccess
     /// </summary>
     private void StartStopwatch()
     {
-      // The stopwatch restarts only when Debug is on, yet DebugLog logs at Info; with Info on and
-      // Debug off, the logged elapsed time is stale or zero.
-      if (logger.IsDebugEnabled)
+      // The stopwatch restarts at the same level that DebugLog writes at, so the logged elapsed
+      // time is always this execution's.
+      if (logger.IsInfoEnabled)
       {
         stopwatch.Restart();
       }
