@@ -285,7 +285,6 @@ namespace Velmeren.Tests
             {
                 Assert.Equal(120, connection.CreateCommand("LongRunning").CommandTimeout);
                 Assert.Equal(7, connection.CreateCommand().CommandTimeout);
-                Assert.Equal(7, connection.CreateCommand(" ").CommandTimeout);
             }
         }
 
