@@ -78,6 +78,11 @@ namespace Velmeren.Tests
             Assert.True(FailingService.PostActionRan);
             Assert.Same(ex, Assert.Single(TestSetup.Logged(Level.Error)).ExceptionObject);
             Assert.Empty(Items());
+
+            VelmerenServiceContainer input = new VelmerenServiceContainer();
+            input["unreadable"] = true;
+            Assert.Throws<UnreadableException>(() => VelmerenServiceController.Invoke("Test", "Fail", input));
+            Assert.Empty(Items());
         }
 
         [Fact]

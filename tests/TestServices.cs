@@ -92,6 +92,10 @@ namespace Velmeren.Tests
         public override void MainAction(VelmerenContext context, VelmerenServiceRequest request, VelmerenServiceResponce responce)
         {
             context.CreateDao<ItemDao>().Insert(99);
+            if (request.Container.GetBoolean("unreadable")) {
+                throw new UnreadableException();
+            }
+
             throw new InvalidOperationException("failed on purpose");
         }
 
@@ -104,6 +108,14 @@ namespace Velmeren.Tests
         {
             PostActionRan = true;
         }
+    }
+
+    /// <summary>
+    /// A failure whose message cannot be read, so logging it fails in turn.
+    /// </summary>
+    public class UnreadableException : System.Exception
+    {
+        public override string Message { get { throw new NotSupportedException(); } }
     }
 
     public class NoDefaultConstructorService : RecordService

@@ -49,8 +49,8 @@ namespace Velmeren.Framework.Service
                 // A failure in logging or in PostErrorAction is only logged, so the original
                 // exception stays in the response.
                 try {
-                    VelmerenLogger.Log(ex);
                     responce.ServiceException = ex;
+                    VelmerenLogger.Log(ex);
                     this.PostErrorAction(context, request, responce, ex);
                 }
                 catch (System.Exception logEx) {

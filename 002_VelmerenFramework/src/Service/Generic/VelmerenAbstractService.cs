@@ -49,8 +49,8 @@ namespace Velmeren.Framework.Service.Generic
                 // A secondary failure is logged but does not replace the original exception in the
                 // response.
                 try {
-                    VelmerenLogger.Log(ex);
                     responce.ServiceException = ex;
+                    VelmerenLogger.Log(ex);
                     this.PostErrorAction(context, request, responce, ex);
                 }
                 catch (System.Exception logEx) {
