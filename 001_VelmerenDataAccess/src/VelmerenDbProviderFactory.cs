@@ -66,12 +66,9 @@ namespace Velmeren.DataAccess
       return conn;
     }
 
-    /// <summary>
-    /// This overload returns a connection, not a builder.
-    /// </summary>
-    public static DbConnection CreateConnectionStringBuilder()
+    public static DbConnectionStringBuilder CreateConnectionStringBuilder()
     {
-      return CreateConnection(null);
+      return CreateConnectionStringBuilder(null);
     }
 
     public static DbConnectionStringBuilder CreateConnectionStringBuilder(string connectionStringKey)
