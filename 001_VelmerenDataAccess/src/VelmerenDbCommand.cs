@@ -408,7 +408,7 @@ namespace Velmeren.DataAccess
       setCommandNullSkip(cmdText, CommandType.Text);
 
       DataSet ds = new DataSet();
-      DbDataAdapter adapter = VelmerenDbProviderFactory.CreateDataAdapter(connectionStringsKey);
+      using DbDataAdapter adapter = VelmerenDbProviderFactory.CreateDataAdapter(connectionStringsKey);
       adapter.SelectCommand = command;
 
       try
@@ -459,7 +459,7 @@ namespace Velmeren.DataAccess
       setCommandNullSkip(cmdText, CommandType.Text);
 
       DataTable dt = new DataTable();
-      DbDataAdapter adapter = VelmerenDbProviderFactory.CreateDataAdapter(connectionStringsKey);
+      using DbDataAdapter adapter = VelmerenDbProviderFactory.CreateDataAdapter(connectionStringsKey);
       adapter.SelectCommand = command;
 
       try
@@ -721,8 +721,7 @@ namespace Velmeren.DataAccess
 
         DebugLog();
 
-        // The text is restored only on success; if the count throws, the command keeps the COUNT
-        // text.
+        // The text is restored here and, if the count throws, after the failure is logged.
         command.CommandText = sql;
 
         return ret;
@@ -730,6 +729,7 @@ namespace Velmeren.DataAccess
       catch (Exception ex)
       {
         FatalLog(ex);
+        command.CommandText = sql;
         throw;
       }
     }
