@@ -42,10 +42,6 @@ namespace Velmeren.DataAccess
     /// <param name="connection"></param>
     public VelmerenDbCommand(VelmerenDbConnection connection)
     {
-      // The field initializer already made a stopwatch; this replaces it, so one instance serves
-      // every execution on this command.
-      stopwatch = new Stopwatch();
-
       // The command comes from the factory chosen by the connection's key, so its provider always
       // matches the connection it is attached to.
       command = VelmerenDbProviderFactory.CreateCommand(connection.ConnectionStringsKey);
@@ -140,8 +136,6 @@ namespace Velmeren.DataAccess
       // The provider type is checked through its namespace and configured through dynamic, so
       // neither Oracle assembly is needed to compile these settings; a missing property would fail
       // only at run time.
-      var command = this.command;
-
       // Oracle 直接参照
       if (VelmerenDbProviderUtility.IsOracleManaged(command))
       {

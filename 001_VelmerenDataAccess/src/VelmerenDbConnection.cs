@@ -1,4 +1,3 @@
-#define TRACE
 using System;
 using System.Data;
 using System.Data.Common;
