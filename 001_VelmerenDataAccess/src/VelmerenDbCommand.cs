@@ -421,7 +421,7 @@ namespace Velmeren.DataAccess
 
         adapter.Fill(ds);
 
-        DebugLog();
+        InfoLog();
 
         return ds;
       }
@@ -467,7 +467,7 @@ namespace Velmeren.DataAccess
 
         adapter.Fill(dt);
 
-        DebugLog();
+        InfoLog();
 
         return dt;
       }
@@ -526,7 +526,7 @@ namespace Velmeren.DataAccess
         // covers only opening it, not reading the rows.
         DbDataReader reader = command.ExecuteReader(behavior);
 
-        DebugLog();
+        InfoLog();
 
         return reader;
       }
@@ -608,7 +608,7 @@ namespace Velmeren.DataAccess
         // This overload runs whatever text and type are already set.
         Int32 ret = command.ExecuteNonQuery();
 
-        DebugLog();
+        InfoLog();
 
         return ret;
       }
@@ -637,7 +637,7 @@ namespace Velmeren.DataAccess
 
         Int32 ret = command.ExecuteNonQuery();
 
-        DebugLog();
+        InfoLog();
 
         return ret;
       }
@@ -671,7 +671,7 @@ namespace Velmeren.DataAccess
 
         object ret = command.ExecuteScalar();
 
-        DebugLog();
+        InfoLog();
 
         return ret;
       }
@@ -713,7 +713,7 @@ namespace Velmeren.DataAccess
         // require. The same parameters are bound to it.
         Int32 ret = Convert.ToInt32(ExecuteScalar(" SELECT COUNT(*) FROM ( " + sql + " ) COUNT_QUERY "));
 
-        DebugLog();
+        InfoLog();
 
         // The text is restored here and, if the count throws, after the failure is logged.
         command.CommandText = sql;
@@ -933,7 +933,7 @@ namespace Velmeren.DataAccess
     /// </summary>
     private void StartStopwatch()
     {
-      // The stopwatch restarts at the same level that DebugLog writes at, so the logged elapsed
+      // The stopwatch restarts at the same level that InfoLog writes at, so the logged elapsed
       // time is always this execution's.
       if (logger.IsInfoEnabled)
       {
@@ -942,9 +942,9 @@ namespace Velmeren.DataAccess
     }
 
     /// <summary>
-    /// デバッグログ出力
+    /// Info log of the execution
     /// </summary>
-    private void DebugLog()
+    private void InfoLog()
     {
       // The stopwatch is stopped before formatting, so the elapsed time does not include the
       // logging itself.
