@@ -26,7 +26,7 @@ namespace Velmeren.Framework.Service.Generic
             try {
                 
                 this.StartDateTime = DateTime.Now;
-                this.DebugLogServiceStarat(request);
+                this.DebugLogServiceStart(request);
 
                 if (!isEnlistTransaction) {
                     using (VelmerenDbTransactionScope scope = context.ConnectionManager.CreateTransactionScope()) {

@@ -38,7 +38,7 @@ namespace Velmeren.Framework.Service.Generic
 
         protected Stopwatch Stopwatch { get { return this.stopwatch; } }
 		
-		protected void DebugLogServiceStarat(VelmerenServiceRequest<TRequest> request)
+		protected void DebugLogServiceStart(VelmerenServiceRequest<TRequest> request)
 		{
             if (VelmerenLogger.IsDebugEnabled) {
                 // Restart instead of Start so the same service instance can be timed again from
