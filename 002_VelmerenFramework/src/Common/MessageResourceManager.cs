@@ -14,9 +14,8 @@ namespace Velmeren.Framework.Common
         /// <returns>bZ[W</returns>
         public static string GetMessage(string key)
         {
-            // The cast selects the two-argument overload; the null arguments mean the text is
-            // returned unformatted.
-            return GetMessage(key, (object[])null);
+            // Null arguments mean the text is returned unformatted.
+            return GetMessage(key, null);
         }
 
         /// <summary>
