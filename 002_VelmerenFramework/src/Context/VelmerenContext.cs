@@ -17,13 +17,13 @@ namespace Velmeren.Framework.Context
     {
         private IVelmerenUserInfo userInfo;
         private VelmerenDbConnectionManager connectionManager;
-        private Collection<VelmerenAbstractDao> createDataAccessObjects;
+        private Collection<VelmerenAbstractDao> createdDataAccessObjects;
 
         internal VelmerenContext(IVelmerenUserInfo userInfo, VelmerenDbConnectionManager connectionManager)
         {
             this.userInfo = userInfo;
             this.connectionManager = connectionManager;
-            createDataAccessObjects = new Collection<VelmerenAbstractDao>();
+            createdDataAccessObjects = new Collection<VelmerenAbstractDao>();
         }
 
         internal IVelmerenUserInfo UserInfo
@@ -65,7 +65,7 @@ namespace Velmeren.Framework.Context
             VelmerenAbstractDao dao = (VelmerenAbstractDao)Activator.CreateInstance(type);
             dao.ConnectionManager = connectionManager;
             // Tracked so CloseDataAccessObjects can dispose its command once the call ends.
-            createDataAccessObjects.Add(dao);
+            createdDataAccessObjects.Add(dao);
             return dao;
         }
 
@@ -74,7 +74,7 @@ namespace Velmeren.Framework.Context
         {
             T dao = Activator.CreateInstance<T>();
             dao.ConnectionManager = connectionManager;
-            createDataAccessObjects.Add(dao);
+            createdDataAccessObjects.Add(dao);
             return dao;
         }
 
@@ -206,7 +206,7 @@ namespace Velmeren.Framework.Context
         /// </summary>
         internal void CloseDataAccessObjects()
         {
-            foreach (var dao in createDataAccessObjects) {
+            foreach (var dao in createdDataAccessObjects) {
                 dao.Dispose();
             }
         }
