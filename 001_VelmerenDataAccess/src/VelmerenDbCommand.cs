@@ -715,16 +715,17 @@ namespace Velmeren.DataAccess
 
         InfoLog();
 
-        // The text is restored here and, if the count throws, after the failure is logged.
-        command.CommandText = sql;
-
         return ret;
       }
       catch (Exception ex)
       {
         FatalLog(ex);
-        command.CommandText = sql;
         throw;
+      }
+      finally
+      {
+        // The text is restored after the count is logged, whether it succeeded or failed.
+        command.CommandText = sql;
       }
     }
 
